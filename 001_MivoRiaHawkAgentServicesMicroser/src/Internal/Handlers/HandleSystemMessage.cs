@@ -1,0 +1,16 @@
+namespace MivoRia.Hawk.Agent.Services.MicroserviceProcess.Internal.Handlers
+{
+  /// <summary>
+  /// Base for handlers of internal system messages that act on the controller.
+  /// </summary>
+  internal abstract class HandleSystemMessage
+  {
+    protected IMicroserviceController
+                      Controller { get; private set; }
+
+    protected HandleSystemMessage(IMicroserviceController controller)
+    {
+      Controller = controller;
+    }
+  }
+}

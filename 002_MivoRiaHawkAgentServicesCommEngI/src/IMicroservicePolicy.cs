@@ -1,0 +1,13 @@
+namespace MivoRia.Hawk.Agent.Services.CommEng.Internal
+{
+	/// <summary>
+	/// Settings that select the active environment and the delimiters used to split entry keys and
+	/// environment names.
+	/// </summary>
+	internal interface IMicroservicePolicy
+	{
+		string ActiveEnvironment { get; }
+		string EntryKeyDelimiter { get; }
+		string EnvironmentDelimiter { get; }
+	}
+}
