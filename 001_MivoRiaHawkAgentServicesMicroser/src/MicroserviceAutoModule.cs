@@ -20,20 +20,28 @@ namespace MivoRia.Hawk.Agent.Services.MicroserviceProcess
     {
       // use a single instance
       builder.RegisterType<MicroserviceController>().As<IMicroserviceController>().As<ICancellationToken>().AsSelf().SingleInstance();
+      builder.RegisterType<MessageFeatureDispatcher>().As<IMessageReceiver>();
 
       //
       // Register message processing capabilities for this microservice
       //
 
+      // One table holds the message types of both assemblies
+      var                   messageInterfaceTypeTable = new Dictionary<Type, Type>();
+
       // microservice assembly
       RegisterMessageHandlers(
           builder         : builder,
-          assembly        : GetType().Assembly);
+          assembly        : GetType().Assembly,
+          table           : messageInterfaceTypeTable);
 
       // application assembly
       RegisterMessageHandlers(
           builder         : builder,
-          assembly        : Assembly.GetEntryAssembly());
+          assembly        : Assembly.GetEntryAssembly(),
+          table           : messageInterfaceTypeTable);
+
+      builder.RegisterInstance(messageInterfaceTypeTable).As<IReadOnlyDictionary<Type, Type>>();
     }
 
     /// <summary>
@@ -48,7 +56,7 @@ namespace MivoRia.Hawk.Agent.Services.MicroserviceProcess
               );
     }
 
-    void RegisterMessageHandlers(ContainerBuilder builder, Assembly assembly)
+    void RegisterMessageHandlers(ContainerBuilder builder, Assembly assembly, IDictionary<Type, Type> table)
     {
       //
       // Register all implementations of IMessageHandler<>
@@ -90,9 +98,11 @@ namespace MivoRia.Hawk.Agent.Services.MicroserviceProcess
                                               te_ => te_.InterfaceType
                                 );
 
-      // Registered once per call, so the entry assembly's table is registered after this
-      // assembly's; resolving the dictionary returns the last registration.
-      builder.RegisterInstance(messageInterfaceTypeTable).As<IReadOnlyDictionary<Type, Type>>();
+      // Added to the one table that Load registers for the dispatcher.
+      foreach (var entry in messageInterfaceTypeTable)
+      {
+        table.Add(entry.Key, entry.Value);
+      }
 
       foreach (var handlerType in handlerTypes)
       {

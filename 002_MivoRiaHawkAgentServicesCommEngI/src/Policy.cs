@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 
 namespace MivoRia.Hawk.Agent.Services.CommEng.Internal
@@ -56,7 +57,7 @@ namespace MivoRia.Hawk.Agent.Services.CommEng.Internal
 
           Func<string, object> propValConvert;
 
-          // Types not in the table, such as double, are silently left at their defaults.
+          // Types not in the table, such as bool, are silently left at their defaults.
           propTypeFound = TypeConversionTable.TryGetValue(propType, out propValConvert);
 
           if (propTypeFound)
@@ -98,7 +99,8 @@ namespace MivoRia.Hawk.Agent.Services.CommEng.Internal
     }
 
     /// <summary>
-    /// Integer types only; every other non-string property is skipped.
+    /// Integer types and double, read the same way in every culture; every other non-string
+    /// property is skipped.
     /// </summary>
     private static readonly IDictionary<Type, Func<string, object>> TypeConversionTable = new Dictionary<Type, Func<string, object>>()
     {
@@ -109,7 +111,8 @@ namespace MivoRia.Hawk.Agent.Services.CommEng.Internal
       { typeof(int),    val_ => Convert.ToInt32(val_) },
       { typeof(uint),   val_ => Convert.ToUInt32(val_) },
       { typeof(long),   val_ => Convert.ToInt64(val_) },
-      { typeof(ulong),  val_ => Convert.ToUInt64(val_) }
+      { typeof(ulong),  val_ => Convert.ToUInt64(val_) },
+      { typeof(double), val_ => Convert.ToDouble(val_, CultureInfo.InvariantCulture) }
     };
   }
 }

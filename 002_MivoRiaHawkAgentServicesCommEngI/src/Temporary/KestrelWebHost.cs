@@ -10,6 +10,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Server.Kestrel.Core;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 
 using MivoRia.Hawk.Agent.Services.MicroserviceProcess;
 using MivoRia.Hawk.Agent.Foundation.Platform;
@@ -108,7 +109,13 @@ namespace MivoRia.Hawk.Agent.Services.CommEng.Internal.Temporary
       // Drops the first element, which the .NET runtime reports as the program path or dll.
       var args_new = args.TakeLast(args.Length - 1).ToArray();
 
-      BuildWebHost(args_new).Run(); // NOTE - nothing after this gets called
+      var webHost = BuildWebHost(args_new);
+
+      // A stop or reset cancels the token, which stops the host as Ctrl+C does.
+      using (_CancellationToken.Token.Register(() => webHost.Services.GetRequiredService<IHostApplicationLifetime>().StopApplication()))
+      {
+        webHost.Run();
+      }
     }
   }
 }

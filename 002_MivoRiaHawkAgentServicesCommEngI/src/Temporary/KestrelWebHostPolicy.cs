@@ -20,10 +20,6 @@ namespace MivoRia.Hawk.Agent.Services.CommEng.Internal.Temporary
     }
 
     public int HttpListenPort { get; private set; }
-    /// <summary>
-    /// Double timeouts fall outside the conversion table, so configured values never replace these
-    /// defaults.
-    /// </summary>
     public double KeepAliveTimeoutMin { get; private set; } = Default.KeepAliveTimeoutMin;
     public double RequestHeadersTimeoutMin { get; private set; } = Default.RequestHeadersTimeoutMin;
     public int HttpsListenPort { get; private set; } = Default.HttpsListenPort;

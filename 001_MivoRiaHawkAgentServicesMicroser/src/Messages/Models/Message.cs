@@ -15,6 +15,7 @@ namespace MivoRia.Hawk.Agent.Services.MicroserviceProcess.Messages.Models
 
       // The id is built from the concrete message type passed by the subclass.
       Id = new MessageId(messageType);
+      Destination = receiver;
     }
 
     public MessageId Id { get; private set; }
