@@ -99,8 +99,8 @@ namespace MivoRia.Hawk.Agent.Services.CommEng.Internal
     }
 
     /// <summary>
-    /// Integer types and double, read the same way in every culture; every other non-string
-    /// property is skipped.
+    /// Integer types, and double read with the invariant culture; every other non-string property
+    /// is skipped.
     /// </summary>
     private static readonly IDictionary<Type, Func<string, object>> TypeConversionTable = new Dictionary<Type, Func<string, object>>()
     {
