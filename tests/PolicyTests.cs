@@ -45,9 +45,9 @@ namespace MivoRia.Hawk.Agent.Tests
     [Fact]
     public void MicroservicePolicyKeepsGlobalAndActiveEnvironmentKeys()
     {
-      var policy = Settings(" prod ", "A.Global", "1", "PROD|A.Active", "2", "QA|A.Other", "3");
+      var policy = Settings(" prod ", "PROD|A.Both", "4", "A.Global", "1", "PROD|A.Active", "2", "QA|A.Other", "3", "A.Both", "5");
 
-      Assert.Equal(new Dictionary<string, string> { ["A.Global"] = "1", ["A.Active"] = "2" }, policy.GetEnumerable().ToDictionary(e_ => e_.Key, e_ => e_.Value));
+      Assert.Equal(new Dictionary<string, string> { ["A.Global"] = "1", ["A.Active"] = "2", ["A.Both"] = "4" }, policy.GetEnumerable().ToDictionary(e_ => e_.Key, e_ => e_.Value));
     }
 
     [Fact]
@@ -111,10 +111,11 @@ namespace MivoRia.Hawk.Agent.Tests
     [Fact]
     public void HttpsForwarderPolicySectionBecomesTheWebHostConfiguration()
     {
-      var settings = Settings("PROD", "HttpsForwarder.Host", "example.test", "HttpsForwarder.ReadBufferSize", "1024", "KestrelWebHost.HttpListenPort", "1");
+      var settings = Settings("PROD", "HttpsForwarder.Host", "example.test", "HttpsForwarder.ReadBufferSize", "1024", "KestrelWebHost.HttpListenPort", "1", "HttpsForwarder.Extra", "x");
       var policy = new HttpsForwarderPolicy(settings, settings);
 
       Assert.Equal("example.test", policy.ConfigurationRoot["HttpsForwarder:Host"]);
+      Assert.Equal("x", policy.ConfigurationRoot["HttpsForwarder:Extra"]);
       Assert.Null(policy.ConfigurationRoot["KestrelWebHost:HttpListenPort"]);
       Assert.Equal("example.test", policy.Host);
       Assert.Equal(1024, policy.ReadBufferSize);

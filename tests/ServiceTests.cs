@@ -137,7 +137,10 @@ namespace MivoRia.Hawk.Agent.Tests
     [Fact]
     public async Task StopMessageEndsTheRunAndThePortNoLongerAnswers()
     {
-      Assert.Equal(MicroserviceState.Stopped, await RunLifetimeAsync(scope => Send(scope, new StopMessage(MicroserviceAddress.Self))));
+      var stop = new StopMessage(MicroserviceAddress.Self);
+
+      Assert.Equal(MicroserviceAddress.Self, stop.Destination);
+      Assert.Equal(MicroserviceState.Stopped, await RunLifetimeAsync(scope => Send(scope, stop)));
 
       await Assert.ThrowsAsync<HttpRequestException>(() => Client.GetAsync(HttpUrl));
     }

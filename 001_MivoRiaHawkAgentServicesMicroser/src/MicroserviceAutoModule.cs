@@ -79,8 +79,8 @@ namespace MivoRia.Hawk.Agent.Services.MicroserviceProcess
                                               }
                                 );
 
-      // Maps each concrete message class to the handled message interface it implements, so the
-      // dispatcher can find the handler from a runtime message type.
+      // Maps each concrete message class to the first handled message interface it implements, so
+      // the dispatcher can find the handler from a runtime message type.
       var                   messageInterfaceTypeTable =
                                 (
                                   from Type type in candidateClasses
@@ -93,6 +93,7 @@ namespace MivoRia.Hawk.Agent.Services.MicroserviceProcess
                                                 InterfaceType          = ifaceType
                                               }
                                 )
+                                .DistinctBy(te_ => te_.MessageType)
                                 .ToDictionary(
                                               te_ => te_.MessageType,
                                               te_ => te_.InterfaceType

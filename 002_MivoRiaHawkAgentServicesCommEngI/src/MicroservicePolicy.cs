@@ -73,7 +73,7 @@ namespace MivoRia.Hawk.Agent.Services.CommEng.Internal
 
         // Keeps keys with no "|" plus keys starting with "<ENV>|", stripping that prefix. For
         // example, "PROD|Kestrel.HttpsListenPort" becomes "Kestrel.HttpsListenPort". If both forms
-        // remain after stripping, ToDictionary throws on the duplicate key.
+        // remain after stripping, the active environment's entry, ordered last, wins.
         _ActivePolicyTable = configurationSettings.Cast<KeyValuePair<string, string>>().Select(entry => new
         {
           entry, 
@@ -82,14 +82,14 @@ namespace MivoRia.Hawk.Agent.Services.CommEng.Internal
         {
           @t,
           hasActiveEnvironment = @t.entry.Key.StartsWith(activeEnvKey)
-        }).Where(@t => @t.@t.hasNoEnvironment || @t.hasActiveEnvironment).
+        }).Where(@t => @t.@t.hasNoEnvironment || @t.hasActiveEnvironment).OrderBy(@t => @t.hasActiveEnvironment).
         Select
         (@t => new 
           { 
             Key = @t.hasActiveEnvironment ? @t.@t.entry.Key.Substring(activeEnvKey.Length) : @t.@t.entry.Key, 
             Value = @t.@t.entry.Value 
           }
-        ).ToDictionary(entry_ => entry_.Key.Trim(), entry_ => entry_.Value);
+        ).GroupBy(entry_ => entry_.Key.Trim(), entry_ => entry_.Value).ToDictionary(group_ => group_.Key, group_ => group_.Last());
 
         // Microservice member key delimiter can be specified in policy section
 

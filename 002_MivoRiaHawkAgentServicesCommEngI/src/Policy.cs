@@ -44,8 +44,14 @@ namespace MivoRia.Hawk.Agent.Services.CommEng.Internal
       foreach(var entry in sectionEntries)
       {
         // Only the second segment is used, so "Kestrel.A.B" targets property "A". An unknown
-        // property name gives a null propInfo and throws.
+        // property name gives a null propInfo, and the entry is skipped.
         var propInfo = cpropsType.GetProperty(entry.PropertyName);
+
+        if (propInfo == null)
+        {
+          continue;
+        }
+
         var propType = propInfo.PropertyType;
         var propTypeIsNotString = (propType != typeof(string));
         var propTypeFound = true;

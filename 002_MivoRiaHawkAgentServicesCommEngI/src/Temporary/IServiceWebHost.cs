@@ -11,8 +11,8 @@ namespace MivoRia.Hawk.Agent.Services.CommEng.Internal.Temporary
 	internal interface IServiceWebHost
 	{
 		/// <summary>
-		/// Starts the wrapped host without blocking; callers await the returned task to know when
-		/// startup finished, so any host can sit behind this interface.
+		/// Starts the wrapped host without blocking the caller's thread; the returned task ends when
+		/// the host stops, so callers await it to serve until then.
 		/// </summary>
 		Task StartAsync();
 	}
