@@ -55,7 +55,7 @@ namespace MivoRia.Hawk.Agent.Services.MicroserviceProcess
       var                     controller = globalScope.Resolve<MicroserviceController>();
 
       MicroserviceState       state = MicroserviceState.Stopped;
-      var                     token = controller.CancellationTokenSource;
+      var                     tokenSource = controller.CancellationTokenSource;
 
       try
       {
@@ -65,7 +65,7 @@ namespace MivoRia.Hawk.Agent.Services.MicroserviceProcess
         {
           // A stop or reset posted before this point has already cancelled the token, so the
           // service body is skipped.
-          if (!token.IsCancellationRequested)
+          if (!tokenSource.IsCancellationRequested)
           {
             await RunServiceAsync(globalScope);
           }
@@ -82,19 +82,19 @@ namespace MivoRia.Hawk.Agent.Services.MicroserviceProcess
         finally
         {
           // Cancel the token if the operation has not already been cancelled
-          if (!token.IsCancellationRequested)
+          if (!tokenSource.IsCancellationRequested)
           {
             // Cancelling on the way out signals any work still holding the token, even when the
             // service ended without a stop message.
-            token.Cancel();
+            tokenSource.Cancel();
           }
         }
       }
       finally
       {
         // dispose token source
-        token?.Dispose();
-        token = null;
+        tokenSource?.Dispose();
+        tokenSource = null;
       }
 
       return state;

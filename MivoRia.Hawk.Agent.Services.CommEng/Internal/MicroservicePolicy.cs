@@ -78,16 +78,16 @@ namespace MivoRia.Hawk.Agent.Services.CommEng.Internal
         {
           entry, 
           hasNoEnvironment = ! entry.Key.Contains(EnvironmentDelimiter) 
-        }).Select(@t => new
+        }).Select(flagged => new
         {
-          @t,
-          hasActiveEnvironment = @t.entry.Key.StartsWith(activeEnvKey)
-        }).Where(@t => @t.@t.hasNoEnvironment || @t.hasActiveEnvironment).OrderBy(@t => @t.hasActiveEnvironment).
+          flagged,
+          hasActiveEnvironment = flagged.entry.Key.StartsWith(activeEnvKey)
+        }).Where(candidate => candidate.flagged.hasNoEnvironment || candidate.hasActiveEnvironment).OrderBy(candidate => candidate.hasActiveEnvironment).
         Select
-        (@t => new 
+        (candidate => new 
           { 
-            Key = @t.hasActiveEnvironment ? @t.@t.entry.Key.Substring(activeEnvKey.Length) : @t.@t.entry.Key, 
-            Value = @t.@t.entry.Value 
+            Key = candidate.hasActiveEnvironment ? candidate.flagged.entry.Key.Substring(activeEnvKey.Length) : candidate.flagged.entry.Key, 
+            Value = candidate.flagged.entry.Value 
           }
         ).GroupBy(entry_ => entry_.Key.Trim(), entry_ => entry_.Value).ToDictionary(group_ => group_.Key, group_ => group_.Last());
 

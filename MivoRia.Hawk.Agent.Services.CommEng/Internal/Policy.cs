@@ -32,20 +32,20 @@ namespace MivoRia.Hawk.Agent.Services.CommEng.Internal
         kvp,
         key = kvp.Key
       }
-      ).Where(@t => @t.key.StartsWith(sectionPrefix)).Select(@t => new 
+      ).Where(setting => setting.key.StartsWith(sectionPrefix)).Select(setting => new 
       { 
-        PropertyName = @t.key.Split(entryKeyDelimiter)[1], 
-        @t.kvp.Value 
+        PropertyName = setting.key.Split(entryKeyDelimiter)[1], 
+        setting.kvp.Value 
       }
       );
 
-      var cpropsType = GetType();
+      var policyType = GetType();
 
       foreach(var entry in sectionEntries)
       {
         // Only the second segment is used, so "Kestrel.A.B" targets property "A". An unknown
         // property name gives a null propInfo, and the entry is skipped.
-        var propInfo = cpropsType.GetProperty(entry.PropertyName);
+        var propInfo = policyType.GetProperty(entry.PropertyName);
 
         if (propInfo == null)
         {

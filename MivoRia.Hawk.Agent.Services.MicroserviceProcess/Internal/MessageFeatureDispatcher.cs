@@ -39,8 +39,8 @@ namespace MivoRia.Hawk.Agent.Services.MicroserviceProcess.Internal
         dynamic     dynamicMessage = message;
         // Binding is deferred to runtime so the handler's typed Execute overload is called without
         // knowing T at compile time.
-        dynamic     dynamicHander = handler;
-        dynamicHander.Execute(dynamicMessage);
+        dynamic     dynamicHandler = handler;
+        dynamicHandler.Execute(dynamicMessage);
       }
 
     }

@@ -64,11 +64,11 @@ namespace MivoRia.Hawk.Agent.Services.CommEng.Internal.Temporary
         kvp,
         key = kvp.Key
       }
-      ).Where(@t => @t.key.StartsWith(sectionPrefix)).Select
-      (@t => new 
+      ).Where(setting => setting.key.StartsWith(sectionPrefix)).Select
+      (setting => new 
         { 
-          Key = @t.key.Replace(entryKeyDelimiter, ":"),
-          @t.kvp.Value 
+          Key = setting.key.Replace(entryKeyDelimiter, ":"),
+          setting.kvp.Value 
         }
       ).ToDictionary(entry_ => entry_.Key, entry_ => entry_.Value);
 

@@ -107,9 +107,9 @@ namespace MivoRia.Hawk.Agent.Services.CommEng.Internal.Temporary
       // Handle case of application running from .dll (skip first arg)
       var args = Environment.GetCommandLineArgs();
       // Drops the first element, which the .NET runtime reports as the program path or dll.
-      var args_new = args.TakeLast(args.Length - 1).ToArray();
+      var hostArgs = args.TakeLast(args.Length - 1).ToArray();
 
-      var webHost = BuildWebHost(args_new);
+      var webHost = BuildWebHost(hostArgs);
 
       // A stop or reset cancels the token, which stops the host as Ctrl+C does.
       using (_CancellationToken.Token.Register(() => webHost.Services.GetRequiredService<IHostApplicationLifetime>().StopApplication()))
