@@ -50,7 +50,7 @@ namespace MivoRia.Hawk.Agent.Services.MicroserviceProcess
     public static IEnumerable<Type> AllConcreteClassTypes(Assembly assembly)
     {
       return (
-                  from type in assembly.GetTypes().Cast<Type>()
+                  from type in assembly.GetTypes()
                   where       type.IsClass && !type.IsAbstract
                   select      type
               );
@@ -67,9 +67,9 @@ namespace MivoRia.Hawk.Agent.Services.MicroserviceProcess
       // interface it handles.
       var                   handlerTypes =
                                 (
-                                  from Type type in candidateClasses
+                                  from type in candidateClasses
                                   let         typeInfo = type.GetTypeInfo()
-                                  from Type ifaceType in typeInfo.ImplementedInterfaces
+                                  from ifaceType in typeInfo.ImplementedInterfaces
                                   where       ifaceType.IsGenericType && ifaceType.GetGenericTypeDefinition() == msgHandlerIfaceType
                                   select      new
                                               {
@@ -83,9 +83,9 @@ namespace MivoRia.Hawk.Agent.Services.MicroserviceProcess
       // the dispatcher can find the handler from a runtime message type.
       var                   messageInterfaceTypeTable =
                                 (
-                                  from Type type in candidateClasses
+                                  from type in candidateClasses
                                   let         typeInfo = type.GetTypeInfo()
-                                  from Type ifaceType in typeInfo.ImplementedInterfaces
+                                  from ifaceType in typeInfo.ImplementedInterfaces
                                   where       handlerTypes.Any(ht_ => ht_.MsgInterfaceType == ifaceType)
                                   select      new
                                               {

@@ -74,7 +74,7 @@ namespace MivoRia.Hawk.Agent.Services.CommEng.Internal
         // Keeps keys with no "|" plus keys starting with "<ENV>|", stripping that prefix. For
         // example, "PROD|Kestrel.HttpsListenPort" becomes "Kestrel.HttpsListenPort". If both forms
         // remain after stripping, the active environment's entry, ordered last, wins.
-        _ActivePolicyTable = configurationSettings.Cast<KeyValuePair<string, string>>().Select(entry => new
+        _ActivePolicyTable = configurationSettings.Select(entry => new
         {
           entry, 
           hasNoEnvironment = ! entry.Key.Contains(EnvironmentDelimiter) 

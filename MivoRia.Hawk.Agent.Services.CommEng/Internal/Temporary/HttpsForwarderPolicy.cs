@@ -59,7 +59,7 @@ namespace MivoRia.Hawk.Agent.Services.CommEng.Internal.Temporary
       // Select policy section (all entries prefixed with policy name)
       //
 
-      var sectionEntries = (from kvp in policySettings.Cast<KeyValuePair<string, string>>() select new
+      var sectionEntries = (from kvp in policySettings select new
       {
         kvp,
         key = kvp.Key
